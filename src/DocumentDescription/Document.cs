@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Collections.Generic;
 using Fennovan.JalsaVel.Interop;
 using Fennovan.JalsaVel.Settings;
-using Fennovan.JalsaVel.Logger;
 using System.Windows.Media.Imaging;
 using System.Text;
 using System.Linq;

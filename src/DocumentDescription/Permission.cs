@@ -128,6 +128,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             switch (permissionType)
             {
                 case PermissionType.Display:
+                case PermissionType.Borrow:
                     return (new DisplayPermission(permission, license));
                 case PermissionType.Excerpt:
                     return (new ExcerptPermission(permission, license));

@@ -11,6 +11,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
         /// </summary>
         Display = 0,    //Selection and display of text
         Print   = 1,    //Printing of text
-        Excerpt = 2     //Coping and pasting text to somewhere else
+        Excerpt = 2,    //Coping and pasting text to somewhere else
+        Borrow  = 3     //Loan of the document, described as viewing
     }
 }

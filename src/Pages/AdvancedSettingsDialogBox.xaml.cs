@@ -8,8 +8,6 @@ using Fennovan.JalsaVel.Controls;
 using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.Settings;
 using Fennovan.JalsaVel.SyncAndAnalytics;
-using Fennovan.JalsaVel.UI;
-using Fennovan.Reader;
 
 namespace Fennovan.JalsaVel.Pages
 {
@@ -62,11 +60,19 @@ namespace Fennovan.JalsaVel.Pages
             }
 
             // Setup the Updates tab
-            if (!String.IsNullOrEmpty("MessageServerUrl"))
+            if (!String.IsNullOrEmpty(App.GetString("MessageServerUrl")))
             {
                 TabList.Items.Add(App.GetString("UpdateTab"));
                 tabs.Add(new RegularSettingTab(UpdatesTab));
             }
+
+            // Setup the Sync debugging tab: one cloud server per radio button, the saved one checked
+            m_servers = new[] { MainSyncServerRadioButton, TestSyncServerRadioButton, TimSyncServerRadioButton }
+                .Select((radioButton, index) => new CloudServerChoice(AppSettings.GetCloudServer(index), radioButton)).ToArray();
+            m_servers[PersistentSettings.Instance.AnalyticsServerIndex ?? c_defaultServerIndex].SetChecked();
+            m_serverSelected = false;
+            TabList.Items.Add(App.GetString("SyncDebuggingTab"));
+            tabs.Add(new RegularSettingTab(SyncDebuggingTab));
 
             // List positions match ListBox item positions: each tab wrapper is added right after
             // its list entry, so a selected index maps straight into this array.

@@ -1,5 +1,6 @@
 using System.Windows;
 using Fennovan.JalsaVel.Controls;
+using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.SyncAndAnalytics;
 using Fennovan.JalsaVel.ViewModels;
 

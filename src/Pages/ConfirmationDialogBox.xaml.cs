@@ -1,5 +1,6 @@
 using System.Windows;
 using Fennovan.JalsaVel.Controls;
+using Fennovan.JalsaVel.Reader;
 
 namespace Fennovan.JalsaVel.Pages
 {

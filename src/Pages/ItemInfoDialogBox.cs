@@ -72,7 +72,7 @@ namespace Fennovan.JalsaVel.Pages
 		{
 			AuthorTextBox.Text = docItem.Author;
 			PublisherRun.Text = docItem.ContentRecord.Metadata.Publisher;
-			LoanRemainingDaysTextBox.Text = docItem.GetLoanExpirationTime(abridged: false);
+			LoanRemainingDaysTextBox.Text = docItem.GetLoanExpirationTime(shortForm: false);
 
 			// The expiry date is only filled in for loaned items; otherwise the text box keeps its
 			// XAML default.

@@ -39,11 +39,11 @@ namespace Fennovan.JalsaVel.Reader
 
 		private ErrorHandler()
 		{
-			// Only Unknown and FailedToImportBook get text here; any other ErrorCode formats with
+			// Only Unknown and FailureToCopyDocumentToLibrary get text here; any other ErrorCode formats with
 			// an empty message.
 			m_errorMessages = new string[Enum.GetValues(typeof (ErrorCode)).Length];
 			m_errorMessages[(int) ErrorCode.Unknown] = App.GetString("UnknownErrorMessage");
-			m_errorMessages[(int) ErrorCode.FailedToImportBook] = App.GetString("FailureToCopyDocumentToLibraryErrorMessage");
+			m_errorMessages[(int) ErrorCode.FailureToCopyDocumentToLibrary] = App.GetString("FailureToCopyDocumentToLibraryErrorMessage");
 		}
 
 		public static bool IsRmsdkWarningMessage(string fullErrorMsg)

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using Fennovan.JalsaVel.DocumentDescription;
 using Fennovan.JalsaVel.Pages;
-using Fennovan.JalsaVel.Utilities;
-using Core.Utilities.Diagnostics;
 
 namespace Fennovan.JalsaVel.Reader
 {
@@ -33,7 +31,8 @@ namespace Fennovan.JalsaVel.Reader
 
         protected override ZoomModes? InitializeZoomMode()
         {
-            return LastSelectedZoomMode;    
+            // Custom is no fixed mode: the zoom factor is applied as it stands.
+            return LastSelectedZoomMode == ZoomModes.Custom ? (ZoomModes?) null : LastSelectedZoomMode;
         }
 
         //---------------------------------------------------------------------

@@ -2,6 +2,7 @@ namespace Fennovan.JalsaVel.Reader
 {
     using System;
     using System.Text;
+    using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Documents;
     using System.Windows.Media;

@@ -14,6 +14,7 @@ namespace Fennovan.JalsaVel.Reader
         ZoomLevel0,
         ZoomLevel1,
         ZoomLevel2,
-        ZoomLevel3
+        ZoomLevel3,
+        Custom
     }
 }

@@ -17,7 +17,7 @@ namespace Fennovan.JalsaVel.Settings
     public static class AppSettings
     {
         private static readonly DateTime s_unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        private static readonly string[] s_cloudServers;
+        private static string[] s_cloudServers;
         private const string c_assetPath = "pack://application:,,,/JalsaVel;component/Assets/";
         private const string c_annotationsFolder = "Annotations";
         private const string c_contentRecordsFolder = "Records";
@@ -303,6 +303,8 @@ namespace Fennovan.JalsaVel.Settings
 
         public static string GetCloudServer(int index)
         {
+            // Filled on first use from the ';'-separated CloudServers setting.
+            s_cloudServers = s_cloudServers ?? App.GetString("CloudServers").Split(';');
             return s_cloudServers[index];
         }
 

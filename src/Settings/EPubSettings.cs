@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Fennovan.JalsaVel.Controls;
 using Fennovan.JalsaVel.Pages;
-using Fennovan.JalsaVel.Properties;
 using Fennovan.JalsaVel.Reader;
 using Fennovan.JalsaVel.ViewModels;
 

@@ -12,8 +12,6 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
     /// </summary>
     public class AccessTokenKeeper
     {
-        private const string c_analyticsLoginUrl = "https://analytics-login.example/hmac-login";
-
         private static readonly DataContractJsonSerializer s_accessTokenDeserializer;
         private static readonly DataContractJsonSerializer s_errorStatusDeserializer;
 
@@ -114,7 +112,7 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         {
             try
             {
-                HttpWebRequest httpRequest = CloudService.GenerateCloudRequest(c_analyticsLoginUrl, parameters);
+                HttpWebRequest httpRequest = CloudService.GenerateCloudRequest(Reader.App.GetString("AnalyticsLoginUrl"), parameters);
                 HttpWebResponse response = httpRequest.GetResponse() as HttpWebResponse;
                 AnalyticsAccessToken obj = s_accessTokenDeserializer.ReadObject(response.GetResponseStream()) as AnalyticsAccessToken;
                 // "as" yields null only for a wrong runtime type; a JSON error body usually still

@@ -7,6 +7,8 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         // Copy into the BOOKS directory, either manual or explicit copy
         Sideload,
         // Just passively passed the ASCM file in the command line without having explicitly requested it
-        ExternalDownload
+        ExternalDownload,
+        // Added by hand from the library's own add-book command
+        Manually
     }
 }

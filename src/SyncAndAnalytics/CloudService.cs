@@ -91,6 +91,8 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
 
         public void ResetCloudServer()
         {
+            int? serverIndex = Settings.PersistentSettings.Instance.AnalyticsServerIndex;
+            m_serverDomain = serverIndex.HasValue ? Settings.AppSettings.GetCloudServer(serverIndex.Value) : c_defaultCloudServer;
         }
 
         /// <summary>

@@ -26,9 +26,9 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             // value without an entry gives a null name.
             s_eventNames = new string[Enum.GetValues(typeof(HighlightEventType)).Length];
             
-            s_eventNames[(int)HighlightEventType.Create] = "AnnotationAdd";
-            s_eventNames[(int)HighlightEventType.Update] = "AnnotationUpdate";
-            s_eventNames[(int)HighlightEventType.Delete] = "AnnotationDelete";
+            s_eventNames[(int)HighlightEventType.AnnotationAdd] = "AnnotationAdd";
+            s_eventNames[(int)HighlightEventType.AnnotationUpdate] = "AnnotationUpdate";
+            s_eventNames[(int)HighlightEventType.AnnotationDelete] = "AnnotationDelete";
             s_eventNames[(int)HighlightEventType.Share] = "Share";
         }
 

@@ -1200,7 +1200,7 @@ namespace Fennovan.JalsaVel.ViewModels
                 }
 
                 // The same result has already been seen once. Do not prompt the user twice.
-                DateTime saveDate = pageResult.SaveDate;
+                long saveDate = pageResult.SaveDate;
                 if (m_libraryItem.ContentRecord.PrivateData.TimestampQueue.IsTimestrampPresent(saveDate))
                     return null;
 
