@@ -18,7 +18,6 @@ namespace Fennovan.JalsaVel.ViewModels
     /// </summary>
     public class AuthorizationViewModel : ViewModelBase
     {
-        private const string c_vendorListUrl = "http://adeactivate.adobe.com/adept/AuthenticationServiceInfo";
         private static XNamespace s_adeptNamespace = "http://ns.adobe.com/adept";
         private List<SignInMethodDescriptor> m_signInDescriptors = new List<SignInMethodDescriptor>();
 
@@ -94,9 +93,9 @@ namespace Fennovan.JalsaVel.ViewModels
 
             try
             {
-                // Use Web Request object to read from "http://adeactivate.adobe.com/adept/AuthenticationServiceInfo"
+                // Use Web Request object to read from the AuthenticationServiceInfoUrl setting
                 m_signInDescriptors.Clear();
-                var req = WebRequest.Create(c_vendorListUrl) as HttpWebRequest;
+                var req = WebRequest.Create(App.GetString("AuthenticationServiceInfoUrl")) as HttpWebRequest;
                 // Goes through the system proxy so the request works behind the same proxy the
                 // machine uses.
                 req.Proxy = WebRequest.GetSystemWebProxy();

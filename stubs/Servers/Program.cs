@@ -1,6 +1,7 @@
 // Stand-in for the servers the reader talks to and that cannot be had here: cloud position sync,
 // analytics upload (with its certificate) and metrics view, the sync login, update messages with
-// their installer, the store pages with their book files, and store sign-in. It listens on
+// their installer, the store pages with their book files, store sign-in, and the sign-in methods
+// list of the authorization dialogs. It listens on
 // 127.0.0.1 only. Usage: dotnet run --project stubs/Servers [-- port [storeFolder [stateFile]]]
 using System;
 using System.Collections.Generic;
@@ -164,6 +165,13 @@ namespace Fennovan.JalsaVel.Servers
                         return;
                     }
                     ServeFile(context, Path.Combine(s_storeFolder, filename), contentType);
+                }
+                else if (path == "/adept/AuthenticationServiceInfo" && isGet)
+                {
+                    // Plain stand-in for the sign-in service's list of sign-in methods: the reader's own.
+                    Reply(context, 200, "application/xml", Encoding.UTF8.GetBytes(
+                        "<adept:authenticationServiceInfo xmlns:adept=\"http://ns.adobe.com/adept\"><adept:signInMethods>" +
+                        "<adept:signInMethod method=\"JalsaVelID\">JalsaVel ID</adept:signInMethod></adept:signInMethods></adept:authenticationServiceInfo>"));
                 }
                 else if (path == "/store/signin" && isPost)
                 {
