@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Fennovan.JalsaVel.DocumentDescription;
-using Fennovan.JalsaVel.Settings;
 using Xunit;
 
 namespace Fennovan.JalsaVel.Tests
@@ -21,25 +19,9 @@ namespace Fennovan.JalsaVel.Tests
     /// </summary>
     public class AnnotationTests
     {
-        /// <summary>
-        /// AnnotationFile keeps its files under AppSettings.AnnotationsPath, which builds its folder
-        /// from an App string the first time and then keeps it. The test presets that kept folder
-        /// (the branch the program takes on every later call) and clears it afterwards.
-        /// </summary>
         private static void WithAnnotationsFolder(Action<string> test)
         {
-            FieldInfo field = typeof(AppSettings).GetField("s_annotationsPath", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.NotNull(field);
-            string folder = TestBooks.NewFolder();
-            field.SetValue(null, folder);
-            try
-            {
-                test(folder);
-            }
-            finally
-            {
-                field.SetValue(null, null);
-            }
+            TestBooks.WithAppSettingsFolder("s_annotationsPath", test);
         }
 
         private static Annotation ByStart(AnnotationFile file, string start)

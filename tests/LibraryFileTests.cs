@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Fennovan.JalsaVel.DocumentDescription;
-using Fennovan.JalsaVel.Settings;
 using Xunit;
 
 namespace Fennovan.JalsaVel.Tests
@@ -17,25 +15,9 @@ namespace Fennovan.JalsaVel.Tests
     /// </summary>
     public class LibraryFileTests
     {
-        /// <summary>
-        /// The download forms save under AppSettings.TemporaryPath, which builds its folder from an
-        /// App string the first time and then keeps it. The test presets that kept folder (the
-        /// branch the program takes on every later call) and clears it again afterwards.
-        /// </summary>
         private static void WithTemporaryFolder(Action<string> test)
         {
-            FieldInfo field = typeof(AppSettings).GetField("s_temporaryPath", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.NotNull(field);
-            string folder = TestBooks.NewFolder();
-            field.SetValue(null, folder);
-            try
-            {
-                test(folder);
-            }
-            finally
-            {
-                field.SetValue(null, null);
-            }
+            TestBooks.WithAppSettingsFolder("s_temporaryPath", test);
         }
 
         [Fact]

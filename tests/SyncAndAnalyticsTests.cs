@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
 using System.Text;
@@ -30,25 +29,9 @@ namespace Fennovan.JalsaVel.Tests
     /// </summary>
     public class SyncAndAnalyticsTests
     {
-        /// <summary>
-        /// Analytics files live in AppSettings.AnalyticsDataPath, which builds its folder from an
-        /// App string the first time and then keeps it. The test presets that kept folder (the
-        /// branch the program takes on every later call) and clears it afterwards.
-        /// </summary>
         private static void WithAnalyticsFolder(Action<string> test)
         {
-            FieldInfo field = typeof(AppSettings).GetField("s_analyticsDataPath", BindingFlags.NonPublic | BindingFlags.Static);
-            Assert.NotNull(field);
-            string folder = TestBooks.NewFolder();
-            field.SetValue(null, folder);
-            try
-            {
-                test(folder);
-            }
-            finally
-            {
-                field.SetValue(null, null);
-            }
+            TestBooks.WithAppSettingsFolder("s_analyticsDataPath", test);
         }
 
         /// <summary>Stores JSON as AnalyticsDataFile.Write does, named by the given time.</summary>

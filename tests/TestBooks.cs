@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using System.Security;
 using System.Text;
 
@@ -12,6 +13,30 @@ namespace Fennovan.JalsaVel.Tests
     /// </summary>
     public static class TestBooks
     {
+        /// <summary>
+        /// AppSettings builds each data folder from an App string the first time and then keeps it
+        /// in a private field. This presets that kept folder with a fresh one (the branch the
+        /// program takes on every later call), runs the test, and clears it afterwards.
+        /// </summary>
+        public static void WithAppSettingsFolder(string fieldName, Action<string> test)
+        {
+            FieldInfo field = typeof(Settings.AppSettings).GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Static);
+            if (field == null)
+            {
+                throw new MissingFieldException("AppSettings", fieldName);
+            }
+            string folder = NewFolder();
+            field.SetValue(null, folder);
+            try
+            {
+                test(folder);
+            }
+            finally
+            {
+                field.SetValue(null, null);
+            }
+        }
+
         /// <summary>A fresh empty folder under the temp folder.</summary>
         public static string NewFolder()
         {
