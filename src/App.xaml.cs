@@ -199,10 +199,7 @@ namespace Fennovan.JalsaVel.Reader
         {
             if (MainWindow.Content == DocumentPage)
             {
-                ReaderViewModel readerViewModel = Locator.ReaderViewModel;
-                readerViewModel.SaveLastReadPosition();
-                readerViewModel.RegisterDocumentAnalyticsEvent(false);
-                CloudService.Instance.FlushPageTurn();
+                DocumentPage.CloseBook();
             }
             CloudService.Instance.SetShouldCancelSyncUpload();
         }

@@ -26,21 +26,5 @@ namespace Fennovan.JalsaVel.DocumentDescription
         {
             return new AcsmOriginalFile(filename, viewModel, isTemporaryFile, isInternalDownload);
         }
-
-        /// <summary>
-        /// An unsupported content type leaves the name unchanged.
-        /// </summary>
-        public override string AddExtension(string filename, string contentType)
-        {
-            foreach (OriginalFileType type in s_originalFileTypes)
-            {
-                if (type.MatchMimeType(contentType))
-                {
-                    return type.AddExtension(filename);
-                }
-            }
-
-            return filename;
-        }
     }
 }

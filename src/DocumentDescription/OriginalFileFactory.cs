@@ -12,9 +12,21 @@ namespace Fennovan.JalsaVel.DocumentDescription
         public abstract OriginalFile CreateInstance(string filename, LibraryViewModel viewModel, bool isTemporaryFile, bool isInternalDownload);
 
         /// <summary>
-        /// Appends the extension of the type whose MIME type matches the content type.
+        /// Appends the extension of the first type whose MIME type matches the content type; an
+        /// unsupported content type leaves the name unchanged.
         /// </summary>
-        public abstract string AddExtension(string filename, string contentType);
+        public virtual string AddExtension(string filename, string contentType)
+        {
+            foreach (OriginalFileType type in OriginalFileTypes)
+            {
+                if (type.MatchMimeType(contentType))
+                {
+                    return type.AddExtension(filename);
+                }
+            }
+
+            return filename;
+        }
 
         /// <summary>
         /// True when the name ends with one of this factory's extensions, in any letter case.

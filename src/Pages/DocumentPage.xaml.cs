@@ -203,6 +203,15 @@ namespace Fennovan.JalsaVel.Pages
 
         private void OnLibraryClick(object sender, RoutedEventArgs e)
         {
+            CloseBook();
+            NavigationService.Navigate(App.Instance.LibraryPage);
+        }
+
+        /// <summary>
+        /// Ends the reading session when the book is left for the library or the program exits.
+        /// </summary>
+        public void CloseBook()
+        {
             ReaderViewModel viewModel = ViewModel;
             // Saved while BookReadingStartTime still holds the session start, so the reading time
             // is added.
@@ -211,8 +220,6 @@ namespace Fennovan.JalsaVel.Pages
             CloudService.Instance.FlushPageTurn();
             viewModel.DisablePositionChanges();
             m_bookReadingStartTime = null;
-
-            NavigationService.Navigate(App.Instance.LibraryPage);
         }
 
         private void OnDocumentPageLoaded(object sender, RoutedEventArgs e)
