@@ -105,7 +105,6 @@ namespace Fennovan.JalsaVel.Reader
             LibraryPage = new LibraryPage();
             Locator.LibraryViewModel.RefreshItems();
             DocumentPage = new DocumentPage();
-            Locator.ReaderViewModel.DocumentPage = DocumentPage;
 
             NavigationWindow window = new NavigationWindow { Title = GetString("DefaultDialogCaption"), ShowsNavigationUI = false };
             window.CommandBindings.Add(new CommandBinding(GeneralCommands.ExitCommand, (sender, args) => MainWindow.Close()));

@@ -117,6 +117,7 @@ namespace Fennovan.JalsaVel.Pages
 
         public DocumentPage()
         {
+            ViewModel.DocumentPage = this;
             InitializeComponent();
 
             m_leftPanelController = new DocPageLeftPanelController();
@@ -294,7 +295,10 @@ namespace Fennovan.JalsaVel.Pages
 
         public void UpdateLocationSliderPosition(double position)
         {
-            // The change this causes reaches UpdateBookPosition, which ignores it.
+            // The change this causes reaches UpdateBookPosition, which ignores it; an unchanged
+            // value raises no change, so it is handed on here to use up that one ignored change.
+            if (LocationSlider.Value == position)
+                ViewModel.UpdateBookPosition(position);
             LocationSlider.Value = position;
         }
 

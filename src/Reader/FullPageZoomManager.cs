@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using Fennovan.JalsaVel.DocumentDescription;
 using Fennovan.JalsaVel.Pages;
@@ -19,7 +20,7 @@ namespace Fennovan.JalsaVel.Reader
         /// <summary>
         /// Last applied factor. Free zoom steps from it, including a factor set by a fit mode.
         /// </summary>
-        private double m_zoomFactor;
+        private double m_zoomFactor = 1.0;
 
         //---------------------------------------------------------------------
         #region Constructor
@@ -91,13 +92,13 @@ namespace Fennovan.JalsaVel.Reader
         public override void SwitchZoomLevel(string zoomLevelStr)
         {
             double zoomLevel;
-            if (!Double.TryParse(zoomLevelStr, out zoomLevel))
+            if (!Double.TryParse(zoomLevelStr, NumberStyles.Float, CultureInfo.InvariantCulture, out zoomLevel))
             {
                 throw new ArgumentException(string.Format("SwitchZoomLevel() was called with a string parameter that cannot be parsed as a double."));
             }
 
             // Only an exact match counts: "2" gives index 2 (ZoomLevel2), while "1.5" gives a
-            // negative index and throws. Parsing uses the current culture.
+            // negative index and throws. Parsing uses the invariant culture.
             int index = Array.BinarySearch(s_zoomLevels, zoomLevel);
             if (index < 0)
             {

@@ -58,7 +58,7 @@ namespace Fennovan.JalsaVel.Reader
 
             // The page label uses the localized "SearchResultPageMask" format, which receives the
             // page number as argument 0.
-            Run prefixPageRun = this.BuildFormattedRun(string.Format(App.GetString("SearchResultPageMask"), m_page), c_pagePrefixFontSize);
+            Run prefixPageRun = this.BuildFormattedRun(string.Format(App.GetString("SearchResultPageMask"), m_page + 1), c_pagePrefixFontSize);
             prefixPageRun.Foreground = s_pageBrush;
             textBlock.Inlines.Add(new Bold(prefixPageRun));
             textBlock.Inlines.Add(this.BuildFormattedRun(" ", c_excerptFontSize));

@@ -799,6 +799,8 @@ namespace Fennovan.JalsaVel.ViewModels
             m_libraryItem.TypeCharacteristics.CreateImage(this, DocumentPage, m_zoomManager);
 
             DocumentPageManager = Document.PageManager;
+            DocumentPageManager.UpdatePageRenderMethod = UpdatePageRender;
+            DocumentPageManager.BeforePageChangeMethod = BeforePageChange;
             DocumentPageManager.NavigateToBookmark(bookmark);
 
             ApplyFontSizeSetting();
