@@ -213,9 +213,21 @@ namespace Fennovan.JalsaVel.Pages
                 return;
             }
 
+            // A book on screen ends its reading session first, as leaving it for the library does.
+            NavigationWindow window = (NavigationWindow)App.Instance.MainWindow;
+            bool isReading = window.Content == App.Instance.DocumentPage;
+            if (isReading)
+            {
+                App.Instance.DocumentPage.CloseBook();
+            }
+
             // The document page loads the book and runs its own opening steps.
             if (!App.Instance.DocumentPage.OpenBook(documentLibraryItem))
             {
+                if (isReading)
+                {
+                    window.Navigate(this);
+                }
                 return;
             }
 
@@ -223,7 +235,7 @@ namespace Fennovan.JalsaVel.Pages
             ViewModel.RefreshNowReadingData();
 
             // Books may be opened while another page is shown, so the window navigates.
-            ((NavigationWindow)App.Instance.MainWindow).Navigate(App.Instance.DocumentPage);
+            window.Navigate(App.Instance.DocumentPage);
         }
 
         /// <summary>
