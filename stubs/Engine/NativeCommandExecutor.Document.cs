@@ -23,6 +23,7 @@ namespace Fennovan.JalsaVel.Interop
         /// </summary>
         private const int c_charsPerPage = 1600;
         private const string c_noValidLicenseError = "E_ADEPT_NO_VALID_LICENSE";
+        private const string c_userNotActivatedError = "E_ADEPT_CORE_USER_NOT_ACTIVATED";
         private const int c_loadStateComplete = 2;
         private const int c_loadStateError = 3;
 
@@ -51,6 +52,10 @@ namespace Fennovan.JalsaVel.Interop
             public bool RightToLeft;
             public IntPtr License;
             public ErrorCallback Error;
+            /// <summary>
+            /// The user a protected book's rights.xml names, or null.
+            /// </summary>
+            public string RightsUser;
 
             public int PageOf(int offset)
             {
@@ -119,9 +124,13 @@ namespace Fennovan.JalsaVel.Interop
             IntPtr document = AddObject(book);
             if (isProtected)
             {
-                // A protected book has no licence the stand-in could honour.
-                book.Errors.Add(c_noValidLicenseError);
-                ReportDocumentError(book, document, c_noValidLicenseError);
+                // A book for a user this computer has not activated asks for that account first;
+                // otherwise it has no licence the stand-in could honour.
+                string licenseError = !string.IsNullOrEmpty(book.RightsUser) && !ReadActivations().Any(a => a.UserId == book.RightsUser)
+                    ? c_userNotActivatedError
+                    : c_noValidLicenseError;
+                book.Errors.Add(licenseError);
+                ReportDocumentError(book, document, licenseError);
                 loadState(c_loadStateError);
                 return document;
             }
@@ -145,7 +154,8 @@ namespace Fennovan.JalsaVel.Interop
         }
 
         /// <summary>
-        /// Reads an EPUB; returns true when it is protected (holds META-INF/rights.xml).
+        /// Reads an EPUB; returns true when it is protected (holds META-INF/rights.xml), keeping the
+        /// user that file names.
         /// </summary>
         private static bool ReadEpub(Book book, byte[] data)
         {
@@ -153,6 +163,8 @@ namespace Fennovan.JalsaVel.Interop
             {
                 if (zip.GetEntry("META-INF/rights.xml") != null)
                 {
+                    XElement user = LoadXml(zip, "META-INF/rights.xml").Descendants().FirstOrDefault(e => e.Name.LocalName == "user");
+                    book.RightsUser = user != null ? user.Value.Trim() : null;
                     return true;
                 }
 

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using Fennovan.JalsaVel.Settings;
 using Microsoft.Win32;
@@ -112,8 +113,8 @@ namespace Fennovan.JalsaVel.Interop
         }
 
         /// <summary>
-        /// Signs the account in: keeps its record (a new user id unless the account already has
-        /// one) and reports the activation done.
+        /// Signs the account in: keeps its record (unless the account already has one) and reports
+        /// the activation done.
         /// </summary>
         public void ActivateForAuthority(IntPtr activator, string authority, string account, string password)
         {
@@ -132,7 +133,7 @@ namespace Fennovan.JalsaVel.Interop
                         record.SetValue(string.Empty, c_credentialsType);
                         List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>
                         {
-                            new KeyValuePair<string, string>(c_userField, "urn:uuid:" + Guid.NewGuid()),
+                            new KeyValuePair<string, string>(c_userField, UserIdOf(authority, account)),
                             new KeyValuePair<string, string>(c_usernameField, account)
                         };
                         // The stand-in issues no certificates or keys: those fields are kept empty.
@@ -153,6 +154,24 @@ namespace Fennovan.JalsaVel.Interop
                 }
             }
             client.Done(c_activateWorkflow);
+        }
+
+        /// <summary>
+        /// The account's user: a name-based (version 5, URL namespace) UUID of "method:account", so
+        /// the same account is the same user wherever it signs in.
+        /// </summary>
+        private static string UserIdOf(string authority, string account)
+        {
+            byte[] urlNamespace = { 0x6b, 0xa7, 0xb8, 0x11, 0x9d, 0xad, 0x11, 0xd1, 0x80, 0xb4, 0x00, 0xc0, 0x4f, 0xd4, 0x30, 0xc8 };
+            byte[] hash;
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                hash = sha1.ComputeHash(urlNamespace.Concat(Encoding.UTF8.GetBytes(authority + ":" + account)).ToArray());
+            }
+            hash[6] = (byte)((hash[6] & 0x0F) | 0x50);
+            hash[8] = (byte)((hash[8] & 0x3F) | 0x80);
+            string hex = string.Concat(hash.Take(16).Select(b => b.ToString("x2")));
+            return "urn:uuid:" + hex.Insert(20, "-").Insert(16, "-").Insert(12, "-").Insert(8, "-");
         }
 
         /// <summary>
