@@ -375,7 +375,10 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 return;
             }
 
-            s_nonIgnorableRmsdkErrorCodes.Any(e => fullErrorMsg.StartsWith(e));
+            if (s_nonIgnorableRmsdkErrorCodes.Any(e => fullErrorMsg.StartsWith(e)))
+            {
+                ErrorHandler.Instance.ShowRmsdkErrorMessage(fullErrorMsg);
+            }
         }
 
         /// <summary>
@@ -628,7 +631,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
             else
             {
                 // Default annotation
-                beginningBookmark = GetBookmarkFromLocation(NativeCommandExecutor.Instance.GetCurrentLocation(m_renderer));
+                beginningBookmark = GetBookmarkFromCurrentLocation();
                 endBookmark = string.Empty;
                 annotatedText = string.Empty;
             }

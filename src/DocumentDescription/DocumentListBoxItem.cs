@@ -62,12 +62,12 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			{
 				m_loanInfoVisibility = Visibility.Visible;
 				m_loanInfoText = libraryItem.GetLoanExpirationTime(true);
-				// An expired loan draws both background and text in the same colour; a running
-				// loan uses black background with gray text.
+				// An expired loan draws white text on a firebrick background; a running loan uses
+				// black background with gray text.
 				if (libraryItem.LoanExpirationDate.Value < System.DateTime.Now)
 				{
 					m_loanInfoBackground = Brushes.Firebrick;
-					m_loanInfoForeground = Brushes.Firebrick;
+					m_loanInfoForeground = Brushes.White;
 				}
 				else
 				{

@@ -200,8 +200,9 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
 			BeforePageChange();
 
-			// The popped entry's location is not disposed here.
+			// The popped entry's location is disposed once the renderer has moved to it.
 			NativeCommandExecutor.Instance.NavigateToLocation(m_renderer, backPage.Location);
+			backPage.Dispose();
 			UpdatePositionRelatedItems();
 		}
 

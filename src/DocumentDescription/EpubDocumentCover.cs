@@ -83,7 +83,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 							return null;
 						}
 						StringBuilder stringBuilder3 = new StringBuilder(text2);
-						stringBuilder3.Replace(text, "");
+						stringBuilder3.Remove(0, text.Length);
 						string text3 = stringBuilder3.ToString();
 						StreamImageHandler streamImageHandler = GetStreamImageHandler(text3);
 						if (streamImageHandler != null)

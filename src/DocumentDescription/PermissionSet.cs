@@ -118,8 +118,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
                     continue;
                 }
 
-                // CreatePermission may return null; that null is still added, so array slots can
-                // be null.
+                // CreatePermission may return null; only the permissions it creates are added.
                 var newPermission = Permission.CreatePermission(permissionType, nativePermission, license);
                 if (newPermission != null)
                 {
@@ -128,9 +127,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
                     {
                         loanId = id;
                     }
+                    permission.Add(newPermission);
                 }
-                
-                permission.Add(newPermission);
             }
             return permission.ToArray();
         }

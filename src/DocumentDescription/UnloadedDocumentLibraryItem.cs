@@ -230,7 +230,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 new XElement(c_addDataName, XmlConvert.ToString(m_addDate, XmlDateTimeSerializationMode.RoundtripKind)),
                 new XElement(c_loadResultName, (int) m_docLoadResult),
                 new XElement(c_originalFilenameName, m_originalFilename),
-                new XElement(c_originalTimestampName, m_originalTimestamp.Value.Ticks.ToString()),
+                new XElement(c_originalTimestampName, m_originalTimestamp == null ? "" : m_originalTimestamp.Value.Ticks.ToString()),
                 new XElement(c_acquisitionMethodName, (int) m_acquisitionMethod)
             );
 

@@ -7,7 +7,7 @@ namespace Fennovan.JalsaVel.Interop
     /// </summary>
     public class ContentIterator : IDisposable
     {
-        private readonly IntPtr m_iterator;
+        private IntPtr m_iterator;
 
         public bool IsValid
         {
@@ -28,13 +28,14 @@ namespace Fennovan.JalsaVel.Interop
         }
 
         /// <summary>
-        /// The handle is not cleared, so calling Dispose twice releases the native iterator twice.
+        /// Zeroing the handle makes repeated Dispose calls release only once.
         /// </summary>
         public void Dispose()
         {
             if (m_iterator != IntPtr.Zero)
             {
                 NativeCommandExecutor.Instance.ReleaseContentIterator(m_iterator);
+                m_iterator = IntPtr.Zero;
             }
         }
     }

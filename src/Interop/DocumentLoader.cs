@@ -217,6 +217,7 @@ namespace Fennovan.JalsaVel.Interop
                 {
                     // If critical failure happened document pointer might contain garbage
                     NativeCommandExecutor.Instance.DisposeDocument(document);
+                    document = IntPtr.Zero;
                 }
                 m_loadAgain = false;
             }
@@ -498,6 +499,7 @@ namespace Fennovan.JalsaVel.Interop
             int result = NativeCommandExecutor.Instance.AddPassHash(passHashProcessor, requestArgs[0]);
             if (result != c_passHashAccepted && result != c_passHashNoChange)
             {
+                NativeCommandExecutor.Instance.DisposePassHashProcessor(passHashProcessor);
                 Result = DocLoadResult.LockedFile;
                 m_criticalFailureHappened = true;
                 m_loadAgain = false;

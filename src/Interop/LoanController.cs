@@ -53,6 +53,7 @@ namespace Fennovan.JalsaVel.Interop
 			m_loanReturnSucceeded = false;
 			m_loanReturnHadAnError = false;
 			m_completedWorkflows = 0;
+			m_currentAccountIndex = 0;
 
 			// With no accounts the anonymous return is the only attempt; with accounts the first
 			// one is tried and the error callback moves on to the rest.
@@ -173,6 +174,7 @@ namespace Fennovan.JalsaVel.Interop
 			IntPtr license = DocumentDescription.PermissionSet.GetDocumentLicense(doc);
 			if (license == IntPtr.Zero)
 			{
+				NativeCommandExecutor.Instance.DisposeLoanUpdater(m_loanUpdater);
 				throw new NotSupportedException(
 					"It's not possible that a loaned book doesn't have any licenses... In any case, we don't support that case.");
 			}

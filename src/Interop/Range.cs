@@ -51,11 +51,14 @@ namespace Fennovan.JalsaVel.Interop
         }
 
         /// <summary>
-        /// Releases the previous beginning before taking ownership of the new one.
+        /// Releases the previous beginning, if any, before taking ownership of the new one.
         /// </summary>
         public void ResetBeginning(Location beginning)
         {
-            m_beginning.Dispose();
+            if (null != m_beginning)
+            {
+                m_beginning.Dispose();
+            }
             m_beginning = beginning;
         }
 

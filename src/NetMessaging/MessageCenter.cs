@@ -195,8 +195,11 @@ namespace Fennovan.JalsaVel.NetMessaging
             
             try
             {
-                var serverMessages = s_messageDeserializer.ReadObject(response.GetResponseStream()) as IEnumerable<ServerMessage>;
-                return serverMessages;
+                using (response)
+                {
+                    var serverMessages = s_messageDeserializer.ReadObject(response.GetResponseStream()) as IEnumerable<ServerMessage>;
+                    return serverMessages;
+                }
             }
             catch (Exception)
             {

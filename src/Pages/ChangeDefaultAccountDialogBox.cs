@@ -42,9 +42,9 @@ namespace Fennovan.JalsaVel.Pages
         {
             InitializeComponent();
             var accounts = App.Instance.Activator.GetActivationInfos();
-            // Throws only when there are no accounts at all; a single account still opens the
-            // dialog.
-            if (accounts.Length < 1)
+            // Throws when there is only one account or none, as the settings dialog shows the
+            // button only for more than one.
+            if (accounts.Length < 2)
             {
                 throw new InvalidOperationException("You shouldn't call the ChangeDefaultAccount dialog box if you have only one (or less) user account.");
             }

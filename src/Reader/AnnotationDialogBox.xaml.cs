@@ -101,14 +101,13 @@ namespace Fennovan.JalsaVel.Reader
 		{
 			base.OnClosed(e);
 
-			// If the user pressed cancel (or just closed the dialog), remove the highlight too.
-			if (!m_isCancelling)
+			// If the user pressed cancel (or just closed the dialog) on a new annotation, remove
+			// its highlight too; an existing annotation keeps its highlight.
+			if (!m_isCancelling || !m_isNewAnnotation)
 			{
 				return;
 			}
 
-			// Cancelling also removes the highlight for an existing annotation, not only for a new
-			// one.
 			m_viewModel.RemoveAnnotationHighlight(m_currentAnnotation);
 		}
 	}

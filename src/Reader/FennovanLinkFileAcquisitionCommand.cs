@@ -47,13 +47,13 @@ namespace Fennovan.JalsaVel.Reader
 			if (originalFile == null)
 			{
 				// If not succeeded, find the right OriginalFile instance by checking the out-of-band content type of the server.
-				WebRequest request = WebRequest.Create(m_target);
-				// HEAD fetches only the headers, which is enough to read the content type without
-				// pulling the file twice.
-				request.Method = "HEAD";
-
 				try
 				{
+					WebRequest request = WebRequest.Create(m_target);
+					// HEAD fetches only the headers, which is enough to read the content type without
+					// pulling the file twice.
+					request.Method = "HEAD";
+
 					using (WebResponse response = request.GetResponse())
 					{
 						HttpWebResponse httpWebResponse = response as HttpWebResponse;

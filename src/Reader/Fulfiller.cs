@@ -105,6 +105,9 @@ namespace Fennovan.JalsaVel.Reader
             // Cleared first because it is only set true inside WorkflowsDone during the native
             // call; if no success callback arrives this returns false.
             m_fulfillmentSucceeded = false;
+            // The error of an earlier attempt is cleared, so a retry that succeeds counts as a
+            // success.
+            m_currentError = null;
             // Kept so retries in TryNextUserID and the public Fulfill() can resend the same bytes.
             m_currentBytes = bytes;
 

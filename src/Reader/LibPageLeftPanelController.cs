@@ -10,7 +10,7 @@ namespace Fennovan.JalsaVel.Reader
     public class LibPageLeftPanelController : LeftPanelController
     {
         public LibPageLeftPanelController()
-            : base(Enum.GetValues(typeof(DocPageLeftPanel)).Length)
+            : base(Enum.GetValues(typeof(LibPageLeftPanel)).Length)
         {
         }
 

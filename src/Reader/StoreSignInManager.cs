@@ -87,6 +87,10 @@ namespace Fennovan.JalsaVel.Reader
                 {
                     m_isSignedIn = true;
                 }
+                if (response != null)
+                {
+                    response.Close();
+                }
 
                 // Inform possible running navigation action when sign in is complete.
                 if (m_navigationAction != null)

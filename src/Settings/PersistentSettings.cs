@@ -230,8 +230,8 @@ namespace Fennovan.JalsaVel.Settings
 
                 // Encrypt the key for storage
                 byte[] encryptedKey = ProtectedData.Protect(m_encryptionKey, s_additionalEntropy, DataProtectionScope.CurrentUser);
-                // Add is safe here only because the branch runs when the entry is missing or
-                // empty; an existing empty entry would gain a second value.
+                // An existing empty entry is removed first, since Add would give it a second value.
+                m_config.AppSettings.Settings.Remove(c_encryptionKeyName);
                 m_config.AppSettings.Settings.Add(c_encryptionKeyName, System.Convert.ToBase64String(encryptedKey));
 
                 // Save to the disk

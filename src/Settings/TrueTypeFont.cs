@@ -109,10 +109,12 @@ namespace Fennovan.JalsaVel.Settings
                         {
                             byte[] nameTable = new byte[tableLength];
 
-                            // Seeking moves the reader off the directory, so any entries after
-                            // 'name' are read from the wrong position.
+                            // The reader goes back to the directory after the table is read, so
+                            // the entries after 'name' are read from their own position.
+                            long nextEntry = fs.Position;
                             fs.Seek(tableOffset, SeekOrigin.Begin);
                             reader.Read(nameTable, 0, nameTable.Length);
+                            fs.Seek(nextEntry, SeekOrigin.Begin);
 
                             // Name table header: format at 0, count at 2, string storage offset at
                             // 4, with 12-byte records from offset 6.
@@ -134,7 +136,7 @@ namespace Fennovan.JalsaVel.Settings
                                     int strOffset = this.GetWord(nameTable, recordStart + 10);
 
                                     strOffset += storageOffset;
-                                    if ((strOffset >= 0) && (strOffset + strLength < nameTable.Length))
+                                    if ((strOffset >= 0) && (strOffset + strLength <= nameTable.Length))
                                     {
                                         // Macintosh-platform strings are usually single-byte, so
                                         // decoding them as UTF-8 holds for ASCII names.
@@ -152,7 +154,7 @@ namespace Fennovan.JalsaVel.Settings
                                     int strOffset = this.GetWord(nameTable, recordStart + 10);
 
                                     strOffset += storageOffset;
-                                    if ((strOffset >= 0) && (strOffset + strLength < nameTable.Length))
+                                    if ((strOffset >= 0) && (strOffset + strLength <= nameTable.Length))
                                     {
                                         m_family = utf8encoding.GetString(nameTable, strOffset, strLength);
                                     }
@@ -165,7 +167,7 @@ namespace Fennovan.JalsaVel.Settings
                                     int strOffset = this.GetWord(nameTable, recordStart + 10);
 
                                     strOffset += storageOffset;
-                                    if ((strOffset >= 0) && (strOffset + strLength < nameTable.Length))
+                                    if ((strOffset >= 0) && (strOffset + strLength <= nameTable.Length))
                                     {
                                         m_name = utf8encoding.GetString(nameTable, strOffset, strLength);
                                     }

@@ -113,19 +113,21 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             try
             {
                 HttpWebRequest httpRequest = CloudService.GenerateCloudRequest(Reader.App.GetString("AnalyticsLoginUrl"), parameters);
-                HttpWebResponse response = httpRequest.GetResponse() as HttpWebResponse;
-                AnalyticsAccessToken obj = s_accessTokenDeserializer.ReadObject(response.GetResponseStream()) as AnalyticsAccessToken;
-                // "as" yields null only for a wrong runtime type; a JSON error body usually still
-                // deserializes into an empty token object.
-                if (obj != null)
+                using (HttpWebResponse response = httpRequest.GetResponse() as HttpWebResponse)
                 {
-                    m_token = HmacAccessToken.CreateNewInstance(obj);
-                    return true;
-                }
-                else
-                {
-                    s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
-                    return false;
+                    AnalyticsAccessToken obj = s_accessTokenDeserializer.ReadObject(response.GetResponseStream()) as AnalyticsAccessToken;
+                    // "as" yields null only for a wrong runtime type; a JSON error body usually still
+                    // deserializes into an empty token object.
+                    if (obj != null)
+                    {
+                        m_token = HmacAccessToken.CreateNewInstance(obj);
+                        return true;
+                    }
+                    else
+                    {
+                        s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
+                        return false;
+                    }
                 }
             }
             catch (Exception)

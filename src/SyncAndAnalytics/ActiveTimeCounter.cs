@@ -51,11 +51,12 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 // SetTimeWasChanged and the negative check below.
                 TimeSpan interval = DateTime.UtcNow - (DateTime)m_lastInactiveTimerStart;
 
-                // The period is dropped, but the start time is kept, so the next Stop measures
-                // from the same point unless Start runs first.
+                // The period is dropped together with its start time, so the next Stop adds nothing
+                // unless Start runs first.
                 if (interval.TotalSeconds < 0.0 || m_timeWasChanged)
                 {
                     m_timeWasChanged = false;
+                    m_lastInactiveTimerStart = null;
                     return;
                 }
 

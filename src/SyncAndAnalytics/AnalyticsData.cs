@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Fennovan.JalsaVel.SyncAndAnalytics
 {
@@ -55,9 +56,9 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 throw new NotSupportedException("This AnalyticsData object tried to use a type that is currently not supported by Sync and Analytics.");
             }
 
-            // ToString uses the current culture, so a double may be sent with a comma as the
+            // Written in the invariant culture, so a double is always sent with a point as the
             // decimal separator; a null string value throws here.
-            return new JsonAnalyticsProperty { Type = type, Value = m_dataValue.ToString() };
+            return new JsonAnalyticsProperty { Type = type, Value = ((IConvertible)m_dataValue).ToString(CultureInfo.InvariantCulture) };
         }
     }
 }

@@ -265,15 +265,19 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 requestStream.Write(encryptedData, 0, encryptedData.Length);
                 requestStream.Close();
 
-                HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
-                accessRefused = httpWebResponse != null && (httpWebResponse.StatusCode == HttpStatusCode.BadRequest || httpWebResponse.StatusCode == HttpStatusCode.Forbidden || httpWebResponse.StatusCode == HttpStatusCode.Unauthorized);
-                return httpWebResponse != null && httpWebResponse.StatusCode == HttpStatusCode.OK;
+                using (HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
+                {
+                    accessRefused = httpWebResponse != null && (httpWebResponse.StatusCode == HttpStatusCode.BadRequest || httpWebResponse.StatusCode == HttpStatusCode.Forbidden || httpWebResponse.StatusCode == HttpStatusCode.Unauthorized);
+                    return httpWebResponse != null && httpWebResponse.StatusCode == HttpStatusCode.OK;
+                }
             }
             catch (WebException webException)
             {
-                HttpWebResponse errorResponse = webException.Response as HttpWebResponse;
-                accessRefused = errorResponse != null && (errorResponse.StatusCode == HttpStatusCode.BadRequest || errorResponse.StatusCode == HttpStatusCode.Forbidden || errorResponse.StatusCode == HttpStatusCode.Unauthorized);
-                return false;
+                using (HttpWebResponse errorResponse = webException.Response as HttpWebResponse)
+                {
+                    accessRefused = errorResponse != null && (errorResponse.StatusCode == HttpStatusCode.BadRequest || errorResponse.StatusCode == HttpStatusCode.Forbidden || errorResponse.StatusCode == HttpStatusCode.Unauthorized);
+                    return false;
+                }
             }
             catch (Exception)
             {

@@ -273,26 +273,28 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                     return;
                 }
 
-                var response = updateRequest.GetResponse() as HttpWebResponse;
-                var responseStream = response.GetResponseStream();
+                using (var response = updateRequest.GetResponse() as HttpWebResponse)
+                {
+                    var responseStream = response.GetResponseStream();
 
-                var status = s_successStatusDeserializer.ReadObject(responseStream) as PageResultToken;
-                
-                // We have a valid status response to account for
-                if (status != null)
-                {
-                    // If it has been associated with a particular book, update the save date there
-                    if (pageTurnParameters.ContentRecord != null && pageTurnParameters.ContentRecord.PrivateData != null)
+                    var status = s_successStatusDeserializer.ReadObject(responseStream) as PageResultToken;
+
+                    // We have a valid status response to account for
+                    if (status != null)
                     {
-                        // The server save date is stored with the book so later reads can be
-                        // compared against it.
-                        pageTurnParameters.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(status.SaveDate);
-                        pageTurnParameters.ContentRecord.Save();
+                        // If it has been associated with a particular book, update the save date there
+                        if (pageTurnParameters.ContentRecord != null && pageTurnParameters.ContentRecord.PrivateData != null)
+                        {
+                            // The server save date is stored with the book so later reads can be
+                            // compared against it.
+                            pageTurnParameters.ContentRecord.PrivateData.TimestampQueue.EnqueueTimestamp(status.SaveDate);
+                            pageTurnParameters.ContentRecord.Save();
+                        }
                     }
-                }
-                else
-                {
-                    var errorDeserialized = s_errorStatusDeserializer.ReadObject(responseStream);
+                    else
+                    {
+                        var errorDeserialized = s_errorStatusDeserializer.ReadObject(responseStream);
+                    }
                 }
             }
             // an exception means that there is a connectivity problem -- do nothing
@@ -322,21 +324,22 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             try
             {
                 HttpWebRequest readRequest = CloudService.GenerateCloudRequest(Server, cloudParams);
-                var response = readRequest.GetResponse() as HttpWebResponse;
-
-                // Returns null on any network or parse failure, or when the server reports an
-                // error.
-                var status = s_successStatusDeserializer.ReadObject(response.GetResponseStream()) as PageResultToken;
-
-                // Valid status response
-                if (status != null)
+                using (var response = readRequest.GetResponse() as HttpWebResponse)
                 {
-                    return status;
-                }
+                    // Returns null on any network or parse failure, or when the server reports an
+                    // error.
+                    var status = s_successStatusDeserializer.ReadObject(response.GetResponseStream()) as PageResultToken;
 
-                // We received an error
-                var errorDeserialized = s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
-                return null;
+                    // Valid status response
+                    if (status != null)
+                    {
+                        return status;
+                    }
+
+                    // We received an error
+                    var errorDeserialized = s_errorStatusDeserializer.ReadObject(response.GetResponseStream());
+                    return null;
+                }
             }
             catch (Exception)
             {

@@ -93,8 +93,10 @@ namespace Fennovan.JalsaVel.ViewModels
 
             try
             {
-                // Use Web Request object to read from the AuthenticationServiceInfoUrl setting
-                m_signInDescriptors.Clear();
+                // Use Web Request object to read from the AuthenticationServiceInfoUrl setting. The
+                // list is filled here and then replaces the shown one, so the UI thread never
+                // reads a list that this thread is changing.
+                var signInDescriptors = new List<SignInMethodDescriptor>();
                 var req = WebRequest.Create(App.GetString("AuthenticationServiceInfoUrl")) as HttpWebRequest;
                 // Goes through the system proxy so the request works behind the same proxy the
                 // machine uses.
@@ -107,6 +109,7 @@ namespace Fennovan.JalsaVel.ViewModels
                     response = req.GetResponse() as HttpWebResponse;
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
+                        response.Close();
                         dispatcher.Invoke(new Action(DisplayNotConnectedDialogBox));
                         return;
                     }
@@ -118,7 +121,11 @@ namespace Fennovan.JalsaVel.ViewModels
                 }
 
                 // Turn data into an XML Document
-                var doc = XDocument.Load(response.GetResponseStream());
+                XDocument doc;
+                using (response)
+                {
+                    doc = XDocument.Load(response.GetResponseStream());
+                }
 
                 // Loop through each sign-in method element and add the visible ones to the list
                 var signInMethodsElement = doc.Root.Element(s_adeptNamespace + "signInMethods");
@@ -144,10 +151,11 @@ namespace Fennovan.JalsaVel.ViewModels
                         continue;
                     }
 
-                    m_signInDescriptors.Add(descriptor);
+                    signInDescriptors.Add(descriptor);
                 }
 
                 // Update the user interface
+                m_signInDescriptors = signInDescriptors;
                 dispatcher.Invoke(new Action(UpdateVendorList));
             }
             catch (Exception)

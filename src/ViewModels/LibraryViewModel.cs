@@ -762,6 +762,7 @@ namespace Fennovan.JalsaVel.ViewModels
                 {
                     // This library item must not contain a valid document, ignore it from here on.
                     // It will be ignored with each subsequent execution of the application.
+                    Fennovan.JalsaVel.Interop.NativeCommandExecutor.Instance.DisposeDocument(documentHandle);
                     return null;
                 }
 

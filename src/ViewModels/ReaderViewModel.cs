@@ -436,8 +436,10 @@ namespace Fennovan.JalsaVel.ViewModels
             string term = Document.GetText(m_selectedText.Range);
             // The excerpt is charged before the dialog opens, and the set is reloaded so the shown
             // descriptions and the next IsCopyAllowed check see the reduced allowance. When
-            // m_permissionSet is null, IsCopyAllowed still enables this command.
-            m_permissionSet.ConsumePermission(PermissionType.Excerpt);
+            // m_permissionSet is null, IsCopyAllowed still enables this command and nothing is
+            // charged.
+            if (m_permissionSet != null)
+                m_permissionSet.ConsumePermission(PermissionType.Excerpt);
             RefreshPermissions();
 
             new DefineDialogBox(term)
@@ -470,7 +472,8 @@ namespace Fennovan.JalsaVel.ViewModels
             string textSelection = Document.GetText(m_selectedText.Range);
             Clipboard.SetData(DataFormats.Text, textSelection);
 
-            m_permissionSet.ConsumePermission(PermissionType.Excerpt);
+            if (m_permissionSet != null)
+                m_permissionSet.ConsumePermission(PermissionType.Excerpt);
             RefreshPermissions();
         }
 
@@ -823,9 +826,8 @@ namespace Fennovan.JalsaVel.ViewModels
         public void Search(string searchTerm)
         {
             string cleanTerm = searchTerm;
-            // A leading U+FEFF is removed from the term. An empty search term throws here, because
-            // index 0 does not exist.
-            if (cleanTerm[0] == 0xFEFF) // Gets rid of the byte order marker that was present.
+            // A leading U+FEFF is removed from the term.
+            if (cleanTerm.Length > 0 && cleanTerm[0] == 0xFEFF) // Gets rid of the byte order marker that was present.
                 cleanTerm = cleanTerm.Substring(1);
 
             try
