@@ -74,5 +74,19 @@ namespace Fennovan.JalsaVel.Tests
             block.Element(DocumentXmlNamespaces.DublinCodeNamespace + "title").Remove();
             Assert.Throws<InvalidDataException>(() => new DocumentMetadata(block));
         }
+
+        [Fact]
+        public void RangeWithNoBeginningTakesTheNextOne()
+        {
+            // A search moves its range's beginning past each hit with ResetBeginning.
+            var end = new Location(IntPtr.Zero);
+            var range = new Range(null, end);
+            Assert.False(range.IsValid);
+
+            var beginning = new Location(IntPtr.Zero);
+            range.ResetBeginning(beginning);
+            Assert.Same(beginning, range.Beginning);
+            Assert.True(range.IsValid);
+        }
     }
 }

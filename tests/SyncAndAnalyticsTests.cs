@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Fennovan.JalsaVel.Settings;
 using Fennovan.JalsaVel.SyncAndAnalytics;
@@ -54,14 +56,18 @@ namespace Fennovan.JalsaVel.Tests
             return JsonConvert.SerializeObject(file, Formatting.Indented, new JsonSerializerSettings());
         }
 
-        /// <summary>A listener on 127.0.0.1 that answers one request with a fixed status.</summary>
-        private sealed class OneRequestServer : IDisposable
+        /// <summary>
+        /// A listener on 127.0.0.1 that answers each request with a fixed status and a body of
+        /// zero bytes of the given length; Body is the first request's body.
+        /// </summary>
+        private sealed class LocalServer : IDisposable
         {
             private readonly HttpListener m_listener = new HttpListener();
+            private readonly TaskCompletionSource<byte[]> m_firstBody = new TaskCompletionSource<byte[]>();
             public string Url { get; }
-            public Task<byte[]> Body { get; }
+            public Task<byte[]> Body => m_firstBody.Task;
 
-            public OneRequestServer(int status)
+            public LocalServer(int status, int answerLength = 0)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
@@ -70,14 +76,27 @@ namespace Fennovan.JalsaVel.Tests
                 Url = "http://127.0.0.1:" + port + "/";
                 m_listener.Prefixes.Add(Url);
                 m_listener.Start();
-                Body = Task.Run(() =>
+                Task.Run(() =>
                 {
-                    HttpListenerContext context = m_listener.GetContext();
-                    var body = new MemoryStream();
-                    context.Request.InputStream.CopyTo(body);
-                    context.Response.StatusCode = status;
-                    context.Response.Close();
-                    return body.ToArray();
+                    while (true)
+                    {
+                        HttpListenerContext context;
+                        try
+                        {
+                            context = m_listener.GetContext();
+                        }
+                        catch (HttpListenerException)
+                        {
+                            return;
+                        }
+                        var body = new MemoryStream();
+                        context.Request.InputStream.CopyTo(body);
+                        m_firstBody.TrySetResult(body.ToArray());
+                        context.Response.StatusCode = status;
+                        context.Response.ContentLength64 = answerLength;
+                        context.Response.OutputStream.Write(new byte[answerLength], 0, answerLength);
+                        context.Response.Close();
+                    }
                 });
             }
 
@@ -94,7 +113,7 @@ namespace Fennovan.JalsaVel.Tests
                 AnalyticsDataFile stored = AnalyticsDataFile.GetSealedAnalyticsFiles(true).Single();
 
                 using (var rsa = new RSACryptoServiceProvider(2048))
-                using (var server = new OneRequestServer(200))
+                using (var server = new LocalServer(200))
                 {
                     Assert.True(stored.Upload(server.Url + "cloud/periodic", rsa.ExportParameters(false), out bool refused));
                     Assert.False(refused);
@@ -139,18 +158,62 @@ namespace Fennovan.JalsaVel.Tests
                 }
 
                 // 401 (a token the server did not issue) makes the engine renew its token.
-                using (var server = new OneRequestServer(401))
+                using (var server = new LocalServer(401))
                 {
                     Assert.False(stored.Upload(server.Url + "cloud/periodic", key, out bool refused));
                     Assert.True(refused);
                     Assert.NotEmpty(server.Body.Result);
                 }
-                using (var server = new OneRequestServer(500))
+                using (var server = new LocalServer(500))
                 {
                     Assert.False(stored.Upload(server.Url + "cloud/periodic", key, out bool refused));
                     Assert.False(refused);
                 }
             });
+        }
+
+        [Fact]
+        public void EachUploadReleasesItsConnection()
+        {
+            WithAnalyticsFolder(folder =>
+            {
+                StoreAnalyticsFile(folder, DateTime.UtcNow, EventsJson("a", new UserActiveAnalyticsEvent(1)));
+                AnalyticsDataFile stored = AnalyticsDataFile.GetSealedAnalyticsFiles(true).Single();
+                RSAParameters key;
+                using (var rsa = new RSACryptoServiceProvider(1024))
+                {
+                    key = rsa.ExportParameters(false);
+                }
+
+                // Two connections a host are allowed; an answer left open keeps its connection, so
+                // the third upload would wait for one.
+                using (var server = new LocalServer(200, 100000))
+                {
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Task<bool> upload = Task.Run(() => stored.Upload(server.Url + "cloud/periodic", key, out _));
+                        Assert.True(upload.Wait(15000), "upload " + (i + 1) + " waited for a connection");
+                        Assert.True(upload.Result);
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void DecimalNumbersAreSentWithAPointInAnyCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+            try
+            {
+                JsonAnalyticsProperty property = new AnalyticsData<double>("percentageRead", 12.5).GenerateJsonAnalyticsProperty();
+                Assert.Equal("Double", property.Type);
+                Assert.Equal("12.5", property.Value);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
