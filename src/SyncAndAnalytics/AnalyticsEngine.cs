@@ -242,16 +242,14 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
         {
             try
             {
-                using (WebClient webClient = new WebClient())
-                {
-                    string publicKeyUrl = string.Format(c_publicKeyUrlMask, CloudService.Instance.ServerDomain);
-                    StringBuilder publicKeyTxt = new StringBuilder(webClient.DownloadString(publicKeyUrl));
-                    // PEM markers are stripped so the remaining Base64 decodes to the DER certificate.
-                    publicKeyTxt.Replace("-----BEGIN CERTIFICATE-----", "");
-                    publicKeyTxt.Replace("-----END CERTIFICATE-----", "");
-                    byte[] publicKey = Convert.FromBase64String(publicKeyTxt.ToString());
-                    return publicKey;
-                }
+                WebClient webClient = new WebClient();
+                string publicKeyUrl = string.Format(c_publicKeyUrlMask, CloudService.Instance.ServerDomain);
+                StringBuilder publicKeyTxt = new StringBuilder(webClient.DownloadString(publicKeyUrl));
+                // PEM markers are stripped so the remaining Base64 decodes to the DER certificate.
+                publicKeyTxt.Replace("-----BEGIN CERTIFICATE-----", "");
+                publicKeyTxt.Replace("-----END CERTIFICATE-----", "");
+                byte[] publicKey = Convert.FromBase64String(publicKeyTxt.ToString());
+                return publicKey;
             }
             catch (Exception)
             {
