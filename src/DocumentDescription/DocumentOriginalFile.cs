@@ -42,7 +42,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				m_itemToOpen = ViewModel.AddNewBook(FileInfo, acquisitionMethodType, IsTemporaryFile);
 			}
 
-			return true;
+			// A copy that failed has added nothing.
+			return m_itemToOpen != null;
 		}
 
 		public override void OpenOriginalFile()

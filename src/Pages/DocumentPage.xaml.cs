@@ -214,6 +214,8 @@ namespace Fennovan.JalsaVel.Pages
         public void CloseBook()
         {
             ReaderViewModel viewModel = ViewModel;
+            // A selection belongs to this book, so it does not carry over to the next one.
+            viewModel.RemoveTextSelection();
             // Saved while BookReadingStartTime still holds the session start, so the reading time
             // is added.
             viewModel.SaveLastReadPosition();

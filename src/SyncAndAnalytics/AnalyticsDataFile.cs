@@ -178,6 +178,8 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
             string serializedData =
                 JsonConvert.SerializeObject(this.m_analyticsFile, Formatting.Indented,
                     new JsonSerializerSettings());
+            // The upload sends what was written last, with the token just set.
+            this.m_serializedData = serializedData;
 
             byte[] serializedDataBytes = Encoding.UTF8.GetBytes(serializedData);
             byte[] encryptedSerializedData = ProtectedData.Protect(serializedDataBytes, s_additionalEntropy, DataProtectionScope.CurrentUser);

@@ -165,8 +165,8 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 // Upload all analytics files except for the current one
                 foreach (AnalyticsDataFile analyticsDataFile in AnalyticsDataFile.GetSealedAnalyticsFiles(forceAllFiles))
                 {
-                    // Rewriting before upload refreshes the token in the stored file, but the
-                    // upload sends the text loaded from disk.
+                    // Rewriting before upload refreshes the token in the stored file and in the
+                    // text the upload sends.
                     analyticsDataFile.Write(accessToken, dataContainer.MainWindowActualHeight, dataContainer.MainWindowActualWidth);
   
                     bool uploadSucceeded = false;

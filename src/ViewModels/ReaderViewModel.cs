@@ -464,7 +464,8 @@ namespace Fennovan.JalsaVel.ViewModels
             // Fixes an issue where annotation would be highlighted until the user
             // selects other text.
             RemoveSelectionAndHighlight();
-            dialogBox.Show();
+            // Modal, so the note is saved into the book it was written in.
+            dialogBox.ShowDialog();
         }
 
         public void PerformCopyCommand()
@@ -800,11 +801,14 @@ namespace Fennovan.JalsaVel.ViewModels
             if (!Document.Create(m_libraryItem))
                 return; // Bail on error.
             m_libraryItem.TypeCharacteristics.CreateImage(this, DocumentPage, m_zoomManager);
+            // The new renderer starts without highlights, so the saved ones are drawn again.
+            m_libraryItem.AnnotationFile.HighlightAnnotations(Document);
 
             DocumentPageManager = Document.PageManager;
             DocumentPageManager.UpdatePageRenderMethod = UpdatePageRender;
             DocumentPageManager.BeforePageChangeMethod = BeforePageChange;
-            DocumentPageManager.NavigateToBookmark(bookmark);
+            // The return to the same place is no jump, so it records no back page.
+            DocumentPageManager.JumpToCfi(bookmark, false);
 
             ApplyFontSizeSetting();
 
