@@ -56,6 +56,17 @@ namespace Fennovan.JalsaVel.Tests
             return JsonConvert.SerializeObject(file, Formatting.Indented, new JsonSerializerSettings());
         }
 
+        /// <summary>Stores one small file and loads it back, with a public key to upload it under.</summary>
+        private static AnalyticsDataFile StoreOneSmallFile(string folder, out RSAParameters key)
+        {
+            StoreAnalyticsFile(folder, DateTime.UtcNow, EventsJson("a", new UserActiveAnalyticsEvent(1)));
+            using (var rsa = new RSACryptoServiceProvider(1024))
+            {
+                key = rsa.ExportParameters(false);
+            }
+            return AnalyticsDataFile.GetSealedAnalyticsFiles(true).Single();
+        }
+
         /// <summary>
         /// A listener on 127.0.0.1 that answers each request with a fixed status and a body of
         /// zero bytes of the given length; Body is the first request's body.
@@ -149,13 +160,7 @@ namespace Fennovan.JalsaVel.Tests
         {
             WithAnalyticsFolder(folder =>
             {
-                StoreAnalyticsFile(folder, DateTime.UtcNow, EventsJson("a", new UserActiveAnalyticsEvent(1)));
-                AnalyticsDataFile stored = AnalyticsDataFile.GetSealedAnalyticsFiles(true).Single();
-                RSAParameters key;
-                using (var rsa = new RSACryptoServiceProvider(1024))
-                {
-                    key = rsa.ExportParameters(false);
-                }
+                AnalyticsDataFile stored = StoreOneSmallFile(folder, out RSAParameters key);
 
                 // 401 (a token the server did not issue) makes the engine renew its token.
                 using (var server = new LocalServer(401))
@@ -177,13 +182,7 @@ namespace Fennovan.JalsaVel.Tests
         {
             WithAnalyticsFolder(folder =>
             {
-                StoreAnalyticsFile(folder, DateTime.UtcNow, EventsJson("a", new UserActiveAnalyticsEvent(1)));
-                AnalyticsDataFile stored = AnalyticsDataFile.GetSealedAnalyticsFiles(true).Single();
-                RSAParameters key;
-                using (var rsa = new RSACryptoServiceProvider(1024))
-                {
-                    key = rsa.ExportParameters(false);
-                }
+                AnalyticsDataFile stored = StoreOneSmallFile(folder, out RSAParameters key);
 
                 // Two connections a host are allowed; an answer left open keeps its connection, so
                 // the third upload would wait for one.
