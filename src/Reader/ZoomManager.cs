@@ -28,9 +28,9 @@ namespace Fennovan.JalsaVel.Reader
 			else
 			{
 				// With no earlier manager and no saved setting, Custom is used.
-				LastSelectedZoomMode = (ZoomModes) (PersistentSettings.Instance.LastZoomMode.HasValue
-													? (int) PersistentSettings.Instance.LastZoomMode.Value
-													: (int) ZoomModes.Custom);
+				LastSelectedZoomMode = PersistentSettings.Instance.LastZoomMode.HasValue
+													? PersistentSettings.Instance.LastZoomMode.Value
+													: ZoomModes.Custom;
 			}
 
 			// This runs from the base constructor, so subclass overrides see only base fields;
