@@ -38,8 +38,8 @@ namespace Fennovan.JalsaVel.Reader
             while (m_status == AuthorizationDialogController.AuthorizationStatus.DisplayingDialog)
             {
                 AuthorizationDialogBox authorizationDialogBox = m_authorizationDialogBoxFactory.CreateNewInstance();
-                bool? R = authorizationDialogBox.ShowDialog();
-                if (R != null && R.Value)
+                bool? dialogResult = authorizationDialogBox.ShowDialog();
+                if (dialogResult != null && dialogResult.Value)
                 {
                     ActivationCompletionHandler authenticationCompletionHandler =
                         new ActivationCompletionHandler(
