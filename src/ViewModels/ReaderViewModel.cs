@@ -962,28 +962,28 @@ namespace Fennovan.JalsaVel.ViewModels
         {
             // Word boundaries are probed in both directions (false and true) from the click point;
             // both helpers are disposed when the method ends.
-            using (var s1 = new WordSelection(Document, location, false))
-            using (var s2 = new WordSelection(Document, location, true))
+            using (var backwardSelection = new WordSelection(Document, location, false))
+            using (var forwardSelection = new WordSelection(Document, location, true))
             {
                 // Do not select a word if the two points were not valid.
-                if (!s1.IsValid || !s2.IsValid)
+                if (!backwardSelection.IsValid || !forwardSelection.IsValid)
                     return;
 
-                if (s1.PointsToSameLocations(s2))
+                if (backwardSelection.PointsToSameLocations(forwardSelection))
                 {
                     // Happens when the user manages to click on a space
                     // overlapping the previous and following words.
-                    SelectText(s1.GetRange());
+                    SelectText(backwardSelection.GetRange());
                     return;
                 }
 
                 // Adding diff to breakLocation will move the location to either the start or
                 // the end of the word it was called with. We are determining here which of
                 // the word ends produces shorter (due to a smaller diff value) ranges.
-                if (s1.Diff > s2.Diff)
-                    SelectText(s1.GetRange());
+                if (backwardSelection.Diff > forwardSelection.Diff)
+                    SelectText(backwardSelection.GetRange());
                 else
-                    SelectText(s2.GetRange());
+                    SelectText(forwardSelection.GetRange());
             }
         }
 
