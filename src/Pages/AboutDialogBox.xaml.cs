@@ -15,9 +15,9 @@ namespace Fennovan.JalsaVel.Pages
         {
             InitializeComponent();
 
-			string sbpValue = App.GetString("AboutSuppressFennovanPowered");
+			string suppressFennovanPowered = App.GetString("AboutSuppressFennovanPowered");
 			// Only the exact string "true" hides the powered-by line.
-			if (!string.IsNullOrEmpty(sbpValue) && sbpValue == c_suppressFennovanPoweredValue)
+			if (!string.IsNullOrEmpty(suppressFennovanPowered) && suppressFennovanPowered == c_suppressFennovanPoweredValue)
 			{
 				FennovanPoweredTextBox.Visibility = Visibility.Collapsed;
 			}
