@@ -287,7 +287,7 @@ namespace Fennovan.JalsaVel.Pages
         /// <param name="e">Checked/unchecked event arguments.</param>
         private void OnMainServerRadioButtonChecked(object sender, RoutedEventArgs e)
         {
-            SwitchCheckedCloudServer(0);
+            SwitchCheckedCloudServer(c_defaultServerIndex);
         }
 
         /// <summary>
@@ -331,8 +331,7 @@ namespace Fennovan.JalsaVel.Pages
         private void OnUploadMetricsClick(object sender, RoutedEventArgs e)
         {
             // This will add an analytics event and upload it to the web server.
-            var temp = new AnalyticsDataContainer();
-            AnalyticsEngine.Instance.SyncAddAnalyticsEvent(temp, true);
+            AnalyticsEngine.Instance.SyncAddAnalyticsEvent(new AnalyticsDataContainer(), true);
         }
 
         /// <summary>
