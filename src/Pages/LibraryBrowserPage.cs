@@ -219,8 +219,6 @@ namespace Fennovan.JalsaVel.Pages
 				return;
 			}
 
-			bool boolSilent = true;
-
 			// Reads the private ActiveX browser field by reflection; if the field or its object is
 			// absent the call is skipped silently and script errors stay visible.
 			FieldInfo fieldInfo = typeof(WebBrowser).GetField("_axIWebBrowser2",
@@ -231,7 +229,7 @@ namespace Fennovan.JalsaVel.Pages
 				if (webBrowserObj != null)
 				{
 					webBrowserObj.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, webBrowserObj,
-					                                     new object[] { boolSilent });
+					                                     new object[] { true });
 				}
 			}
 		}

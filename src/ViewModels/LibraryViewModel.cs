@@ -474,8 +474,7 @@ namespace Fennovan.JalsaVel.ViewModels
             if (listBoxItem == null)
                 return;
 
-            ConfirmationDialogs dialogType = ConfirmationDialogs.Delete;
-            ConfirmationDialogBox dialog = new ConfirmationDialogBox(dialogType);
+            ConfirmationDialogBox dialog = new ConfirmationDialogBox(ConfirmationDialogs.Delete);
             dialog.Owner = m_libraryPage.ContainingWindow;
             // Deletes only on an explicit OK; closing the dialog counts as no.
             bool? result = dialog.ShowDialog();
