@@ -49,14 +49,14 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                     {
                         throw new InvalidDataException("One of the \"item\" nodes in the AnalyticsEventsFileTable is missing the \"num\" attribute.");
                     }
-                    int num;
-                    if (!Int32.TryParse(numAttribute.Value, out num))
+                    int numFailures;
+                    if (!Int32.TryParse(numAttribute.Value, out numFailures))
                     {
                         throw new InvalidDataException("One of the \"item\" nodes in the AnalyticsEventsFileTable contains a \"num\" attribute that cannot be parsed.");
                     }
 
                     // A duplicate filename also throws here and resets the table.
-                    m_fileTable.Add(filenameAttribute.Value, num);
+                    m_fileTable.Add(filenameAttribute.Value, numFailures);
                 }
             }
             catch (Exception)
@@ -67,13 +67,13 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
 
         public int GetNumFailuresForFile(string filename)
         {
-            int num;
-            if (!m_fileTable.TryGetValue(filename, out num))
+            int numFailures;
+            if (!m_fileTable.TryGetValue(filename, out numFailures))
             {
                 return 0;
             }
 
-            return num;
+            return numFailures;
         }
 
         public void IncreaseNumFailuresForFile(string filename)
