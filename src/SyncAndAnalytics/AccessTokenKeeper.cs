@@ -115,12 +115,12 @@ namespace Fennovan.JalsaVel.SyncAndAnalytics
                 HttpWebRequest httpRequest = CloudService.GenerateCloudRequest(Reader.App.GetString("AnalyticsLoginUrl"), parameters);
                 using (HttpWebResponse response = httpRequest.GetResponse() as HttpWebResponse)
                 {
-                    AnalyticsAccessToken obj = s_accessTokenDeserializer.ReadObject(response.GetResponseStream()) as AnalyticsAccessToken;
+                    AnalyticsAccessToken accessToken = s_accessTokenDeserializer.ReadObject(response.GetResponseStream()) as AnalyticsAccessToken;
                     // "as" yields null only for a wrong runtime type; a JSON error body usually still
                     // deserializes into an empty token object.
-                    if (obj != null)
+                    if (accessToken != null)
                     {
-                        m_token = HmacAccessToken.CreateNewInstance(obj);
+                        m_token = HmacAccessToken.CreateNewInstance(accessToken);
                         return true;
                     }
                     else
