@@ -101,12 +101,12 @@ namespace Fennovan.JalsaVel.NetMessaging
 
                 // Keeps the message with the largest timestamp; entries with timestamp 0 or below
                 // are never picked, so latestMessage can stay null.
-                foreach (var user in serverMessages)
+                foreach (var message in serverMessages)
                 {
-                    if (user.Timestamp > mostRecentTimestamp)
+                    if (message.Timestamp > mostRecentTimestamp)
                     {
-                        mostRecentTimestamp = user.Timestamp;
-                        latestMessage = user;
+                        mostRecentTimestamp = message.Timestamp;
+                        latestMessage = message;
                     }
                 }
 
