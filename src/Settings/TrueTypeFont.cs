@@ -140,10 +140,10 @@ namespace Fennovan.JalsaVel.Settings
                                     {
                                         // Macintosh-platform strings are usually single-byte, so
                                         // decoding them as UTF-8 holds for ASCII names.
-                                        string item = utf8encoding.GetString(nameTable, strOffset, strLength);
+                                        string subfamily = utf8encoding.GetString(nameTable, strOffset, strLength);
 
-                                        m_style = GetFontStyle(item);
-                                        m_weight = GetFontWeight(item);
+                                        m_style = GetFontStyle(subfamily);
+                                        m_weight = GetFontWeight(subfamily);
                                     }
                                 }
                                 // Name ID 1 is the family name; a later matching record replaces
