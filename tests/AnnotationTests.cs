@@ -75,12 +75,12 @@ namespace Fennovan.JalsaVel.Tests
         {
             WithAnnotationsFolder(folder =>
             {
-                const string a = "http://ns.adobe.com/digitaleditions/annotations";
+                const string annotationsNamespace = "http://ns.adobe.com/digitaleditions/annotations";
                 Func<string, string, string, string, string> element = (date, start, excerpt, content) =>
                     "<annotation><dc:date>" + date + "</dc:date><target><fragment " + start + " end=\"pos(99)\"><text>" + excerpt +
                     "</text></fragment></target><content><dc:date/><text>" + content + "</text></content></annotation>";
                 File.WriteAllText(Path.Combine(folder, "stored.epub.annot"),
-                    "<annotationSet xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns=\"" + a + "\">" +
+                    "<annotationSet xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns=\"" + annotationsNamespace + "\">" +
                     element("2021-03-02T10:00:00", "start=\"pos(3)\"", "second", "") +
                     element("2021-03-01T10:00:00", "start=\"pos(1)\"", "first", "") +
                     element("2021-03-03T10:00:00", "start=\"pos(2)\"", "third", "a note") +
