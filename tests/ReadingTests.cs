@@ -10,7 +10,7 @@ namespace Fennovan.JalsaVel.Tests
     /// <summary>
     /// Adding a book: the library loads it silently with DocumentLoader (LibraryItem.CreateNewInstance)
     /// and keeps what DocumentMetadata reads from it in the book's content record.
-    /// Not covered here because the path cannot run under Mono (see the report): page count
+    /// Not covered here because the path cannot run under Mono: page count
     /// (DocumentPrivateData builds a PermissionSet whose descriptions read App strings; the page
     /// manager reads App.Instance), reading, TOC, search and word selection (all go through
     /// Document, whose Image field is a PresentationCore type), and the protected-book lock
