@@ -21,7 +21,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		public TimestampQueue(string stringValue)
 		{
 			// A null or empty string gives all zeros and index 0.
-			m_queue = new long[5];
+			m_queue = new long[c_queueSize];
 			if (string.IsNullOrEmpty(stringValue))
 			{
 				for (int i = 0; i < m_queue.Length; i++)
@@ -31,44 +31,44 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				m_currentIndex = 0;
 				return;
 			}
-			string[] array = stringValue.Split(new string[1]
+			string[] halves = stringValue.Split(new string[1]
 			{
 				"/"
 			}, StringSplitOptions.RemoveEmptyEntries);
 			// Must contain exactly one part before and one after the "/"; missing timestamps are
 			// filled with zero.
-			if (array.Length != 2)
+			if (halves.Length != 2)
 			{
 				throw new ArgumentException("The string passed to the constructor of TimestampQueue is not properly formatted.");
 			}
-			string[] array2 = array[0].Split(new string[1]
+			string[] timestamps = halves[0].Split(new string[1]
 			{
 				"|"
 			}, StringSplitOptions.RemoveEmptyEntries);
 			for (int j = 0; j < m_queue.Length; j++)
 			{
-				if (j < array2.Length)
+				if (j < timestamps.Length)
 				{
-					long result;
-					if (!long.TryParse(array2[j], out result))
+					long timestamp;
+					if (!long.TryParse(timestamps[j], out timestamp))
 					{
 						throw new ArgumentException("The string passed to the constructor of TimestrampQueue contains a number that cannot be parsed.");
 					}
-					m_queue[j] = result;
+					m_queue[j] = timestamp;
 				}
 				else
 				{
 					m_queue[j] = 0L;
 				}
 			}
-			int result2;
-			if (!int.TryParse(array[1], out result2))
+			int index;
+			if (!int.TryParse(halves[1], out index))
 			{
 				throw new ArgumentException("The string passed to the constructor of TimestampQueue contains an index that cannot be parsed.");
 			}
 			// The index is not checked against the range 0 to 4; a larger value makes the next
 			// enqueue throw.
-			m_currentIndex = result2;
+			m_currentIndex = index;
 		}
 
 		/// <summary>
