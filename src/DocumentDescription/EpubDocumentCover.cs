@@ -41,8 +41,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		/// </summary>
 		private static StreamImageHandler GetStreamImageHandler(string url)
 		{
-			StreamImageHandler[] array = s_streamImageHandlers;
-			foreach (StreamImageHandler streamImageHandler in array)
+			foreach (StreamImageHandler streamImageHandler in s_streamImageHandlers)
 			{
 				if (streamImageHandler.MatchExtension(url))
 				{
@@ -56,12 +55,12 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		{
 			int docUrlSize = NativeCommandExecutor.Instance.GetDocUrlSize(document);
 			// Two extra characters of capacity leave room beyond the reported length.
-			StringBuilder stringBuilder = new StringBuilder(docUrlSize + 2);
-			NativeCommandExecutor.Instance.GetDocUrl(document, stringBuilder, stringBuilder.Capacity);
+			StringBuilder docUrlBuilder = new StringBuilder(docUrlSize + 2);
+			NativeCommandExecutor.Instance.GetDocUrl(document, docUrlBuilder, docUrlBuilder.Capacity);
 			// The trailing slash makes the prefix strip leave a path relative to the document,
 			// e.g. "doc/images/c.jpg" becomes "images/c.jpg".
-			string text = stringBuilder.ToString() + "/";
-			IntPtr displayElementSet = NativeCommandExecutor.Instance.CreateDisplayElementSet(renderer, 12);
+			string docUrlPrefix = docUrlBuilder.ToString() + "/";
+			IntPtr displayElementSet = NativeCommandExecutor.Instance.CreateDisplayElementSet(renderer, (int)(RmsdkDisplayElementType.Embed | RmsdkDisplayElementType.Text));
 			try
 			{
 				int numDisplayElements = NativeCommandExecutor.Instance.GetNumDisplayElements(displayElementSet);
@@ -70,22 +69,22 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				{
 					IntPtr displayElement = NativeCommandExecutor.Instance.GetDisplayElement(displayElementSet, i);
 					int displayElementType = NativeCommandExecutor.Instance.GetDisplayElementType(displayElement);
-					if (displayElementType == 8)
+					if (displayElementType == (int)RmsdkDisplayElementType.Embed)
 					{
 						int displayElementUrlSize = NativeCommandExecutor.Instance.GetDisplayElementUrlSize(displayElement);
-						StringBuilder stringBuilder2 = new StringBuilder(displayElementUrlSize + 2);
-						NativeCommandExecutor.Instance.GetDisplayElementUrl(displayElement, stringBuilder2, stringBuilder2.Capacity);
-						string text2 = HttpUtility.UrlDecode(stringBuilder2.ToString());
+						StringBuilder elementUrlBuilder = new StringBuilder(displayElementUrlSize + 2);
+						NativeCommandExecutor.Instance.GetDisplayElementUrl(displayElement, elementUrlBuilder, elementUrlBuilder.Capacity);
+						string elementUrl = HttpUtility.UrlDecode(elementUrlBuilder.ToString());
 						// An image outside the document cannot be read from its streams, so the
 						// screen falls back to rendering.
-						if (!text2.StartsWith(text))
+						if (!elementUrl.StartsWith(docUrlPrefix))
 						{
 							return null;
 						}
-						StringBuilder stringBuilder3 = new StringBuilder(text2);
-						stringBuilder3.Remove(0, text.Length);
-						string text3 = stringBuilder3.ToString();
-						StreamImageHandler streamImageHandler = GetStreamImageHandler(text3);
+						StringBuilder relativePathBuilder = new StringBuilder(elementUrl);
+						relativePathBuilder.Remove(0, docUrlPrefix.Length);
+						string relativePath = relativePathBuilder.ToString();
+						StreamImageHandler streamImageHandler = GetStreamImageHandler(relativePath);
 						if (streamImageHandler != null)
 						{
 							// More than one image on the screen means it is not a plain cover, so
@@ -94,7 +93,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 							{
 								return null;
 							}
-							byte[] streamData = NativeCommandExecutor.Instance.GetStreamData(document, text3);
+							byte[] streamData = NativeCommandExecutor.Instance.GetStreamData(document, relativePath);
 							if (streamData != null)
 							{
 								using (MemoryStream stream = new MemoryStream(streamData))
@@ -108,7 +107,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 							}
 						}
 					}
-					else if (displayElementType == 4 && NativeCommandExecutor.Instance.IsElementNotEmpty(displayElement))
+					else if (displayElementType == (int)RmsdkDisplayElementType.Text && NativeCommandExecutor.Instance.IsElementNotEmpty(displayElement))
 					{
 						return null;
 					}
