@@ -30,9 +30,9 @@ namespace Fennovan.JalsaVel.DocumentDescription
 
 		public PageScrollManager()
 		{
-			m_scrollWaitTimer = new Timer(500.0);
+			m_scrollWaitTimer = new Timer(c_scrollWait);
 			m_scrollWaitTimer.Elapsed += OnScrollWaitElapsed;
-			m_scrollPauseTimer = new Timer(250.0);
+			m_scrollPauseTimer = new Timer(c_scrollPause);
 			m_scrollPauseTimer.Elapsed += OnScrollPauseElapsed;
 		}
 
@@ -111,8 +111,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			}
 			if (eventHandler.IsScrollDown)
 			{
-				double num = documentPage.ScrollViewerControl.ExtentHeight - documentPage.ScrollViewerControl.ViewportHeight;
-				if (documentPage.ScrollViewerControl.VerticalOffset >= num)
+				double bottomOffset = documentPage.ScrollViewerControl.ExtentHeight - documentPage.ScrollViewerControl.ViewportHeight;
+				if (documentPage.ScrollViewerControl.VerticalOffset >= bottomOffset)
 				{
 					// The offset just reached the bottom in this step; start the 500 ms wait
 					// instead of turning the page.
