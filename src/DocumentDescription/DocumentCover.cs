@@ -67,16 +67,16 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			m_surfaceCheckin = SurfaceCheckin;
 			m_requestRepaint = RequestRepaint;
 			m_reportNavigation = ReportNavigation;
-			IntPtr intPtr = IntPtr.Zero;
+			IntPtr renderer = IntPtr.Zero;
 			try
 			{
-				intPtr = NativeCommandExecutor.Instance.CreateRenderer(document, m_requestRepaint, m_reportNavigation);
+				renderer = NativeCommandExecutor.Instance.CreateRenderer(document, m_requestRepaint, m_reportNavigation);
 				// Without a renderer neither the extraction nor the rendering path can run.
-				if (intPtr == IntPtr.Zero)
+				if (renderer == IntPtr.Zero)
 				{
 					throw new InvalidOperationException("Renderer was not created.");
 				}
-				WriteableBitmap writeableBitmap = ExtractCoverImage(document, intPtr);
+				WriteableBitmap writeableBitmap = ExtractCoverImage(document, renderer);
 				if (writeableBitmap != null)
 				{
 					m_fullCover = writeableBitmap;
@@ -85,21 +85,21 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				}
 				// Page numbers and margins are turned off so only page content appears in the
 				// cover image.
-				NativeCommandExecutor.Instance.ShowPageNumbers(intPtr, false);
-				NativeCommandExecutor.Instance.SetMargins(intPtr, 0.0, 0.0, 0.0, 0.0);
-				Size size = NativeCommandExecutor.Instance.GetNaturalSize(intPtr).Size;
+				NativeCommandExecutor.Instance.ShowPageNumbers(renderer, false);
+				NativeCommandExecutor.Instance.SetMargins(renderer, 0.0, 0.0, 0.0, 0.0);
+				Size size = NativeCommandExecutor.Instance.GetNaturalSize(renderer).Size;
 				m_currentBitmap = new WriteableBitmap((int)size.Width, (int)size.Height, 96.0, 96.0, PixelFormats.Bgr32, null);
 				m_fullCover = m_currentBitmap;
 				// Height is passed before width, matching the parameter order of CreateImage.
-				CreateImage(intPtr, (int)size.Height, (int)size.Width);
+				CreateImage(renderer, (int)size.Height, (int)size.Width);
 			}
 			finally
 			{
 				// Runs on success and on failure, so the native renderer is released on every
 				// path.
-				if (intPtr != IntPtr.Zero)
+				if (renderer != IntPtr.Zero)
 				{
-					NativeCommandExecutor.Instance.DisposeRenderer(intPtr);
+					NativeCommandExecutor.Instance.DisposeRenderer(renderer);
 				}
 			}
 		}

@@ -71,18 +71,18 @@ namespace Fennovan.JalsaVel.DocumentDescription
 		public static LibraryItem CreateNewInstance(Uri uri, FileInfo fileInfo, SyncAndAnalytics.AcquisitionMethodType acquisitionMethod)
 		{
 			IntPtr document = IntPtr.Zero;
-			DocumentTypeCharacteristics instance = DocumentTypeCharacteristics.GetInstance(uri.LocalPath);
+			DocumentTypeCharacteristics characteristics = DocumentTypeCharacteristics.GetInstance(uri.LocalPath);
 			try
 			{
-				DocumentLoader documentLoader = new DocumentLoader(uri.ToString(), instance.GetMimeType(), true);
+				DocumentLoader documentLoader = new DocumentLoader(uri.ToString(), characteristics.GetMimeType(), true);
 				document = documentLoader.Load();
 				// A zero handle without an exception means the loader reported a result such as a
 				// password need; that result is kept on the item.
 				if (document == IntPtr.Zero)
 				{
-					return new UnloadedDocumentLibraryItem(uri, fileInfo, instance, documentLoader.Result, acquisitionMethod);
+					return new UnloadedDocumentLibraryItem(uri, fileInfo, characteristics, documentLoader.Result, acquisitionMethod);
 				}
-				return new DocumentLibraryItem(document, uri, fileInfo, instance, documentLoader.Password);
+				return new DocumentLibraryItem(document, uri, fileInfo, characteristics, documentLoader.Password);
 			}
 			catch (Exception)
 			{
@@ -92,7 +92,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				{
 					NativeCommandExecutor.Instance.DisposeDocument(document);
 				}
-				return new UnloadedDocumentLibraryItem(uri, fileInfo, instance, DocLoadResult.LoadError, acquisitionMethod);
+				return new UnloadedDocumentLibraryItem(uri, fileInfo, characteristics, DocLoadResult.LoadError, acquisitionMethod);
 			}
 		}
 
