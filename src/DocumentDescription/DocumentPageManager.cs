@@ -357,14 +357,13 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				string currentSectionTitle = enclosingChapter != null ? enclosingChapter.Title : string.Empty;
 				double currentSectionPageOffset = enclosingChapter != null ? enclosingChapter.PagePosition : 0.0;
 
-				// The stored total is added to the seconds elapsed since reading started, despite
-				// the name.
-				int totalTimeSpentReadingMilliseconds = m_libraryItem.ContentRecord.PrivateData.TotalTimeSpent;
+				// The stored total is added to the seconds elapsed since reading started.
+				int totalTimeSpentReadingSeconds = m_libraryItem.ContentRecord.PrivateData.TotalTimeSpent;
 				// ReSharper disable once PossibleInvalidOperationException
 				if (App.Instance.DocumentPage.BookReadingStartTime != null)
 				{
-					TimeSpan timeSinceLastPageTurn = System.DateTime.UtcNow - App.Instance.DocumentPage.BookReadingStartTime.Value;
-					totalTimeSpentReadingMilliseconds += (int)timeSinceLastPageTurn.TotalSeconds;
+					TimeSpan timeSinceReadingStarted = System.DateTime.UtcNow - App.Instance.DocumentPage.BookReadingStartTime.Value;
+					totalTimeSpentReadingSeconds += (int)timeSinceReadingStarted.TotalSeconds;
 				}
 
 				long firstReadTime = m_libraryItem.ContentRecord.PrivateData.FirstReadDate != null
@@ -374,7 +373,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
 				//Add the event.
 				PageTurnAnalyticsEvent pageTurnAnalyticsEvent = new PageTurnAnalyticsEvent(currentSectionTitle, firstReadTime,
 				                                                                           currentSectionPageOffset,
-				                                                                           totalTimeSpentReadingMilliseconds, tripwirePercentage, m_libraryItem);
+				                                                                           totalTimeSpentReadingSeconds, tripwirePercentage, m_libraryItem);
 				AnalyticsEngine.Instance.AddAnalyticsEvent(pageTurnAnalyticsEvent);
 			}
 			catch (Exception)
