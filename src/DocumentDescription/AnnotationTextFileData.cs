@@ -52,9 +52,8 @@ namespace Fennovan.JalsaVel.DocumentDescription
 			m_noteLine = annotation.Type == AnnotationType.Note ? annotation.Content : string.Empty;
 
 			// exceerpt (replace new line character with blank to create longer horizontal line).
-			var tempExcerpt = annotation.GetName(viewModelDoc);
 			// Newlines are flattened so each excerpt stays on one line of the exported file.
-			m_excerpt = tempExcerpt.Replace('\n', ' ');
+			m_excerpt = annotation.GetName(viewModelDoc).Replace('\n', ' ');
 		}
 
 		/// <summary>

@@ -635,8 +635,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 endBookmark = string.Empty;
                 annotatedText = string.Empty;
             }
-            Annotation result = new Annotation(beginningBookmark, endBookmark, annotatedText, range);
-            return result;
+            return new Annotation(beginningBookmark, endBookmark, annotatedText, range);
         }
 
         /// <summary>
@@ -757,7 +756,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 var box = NativeCommandExecutor.Instance.GetBox(rangeInfo, i);
                 if (box != null)
                 {
-                    boxRectArr.Add((Rect)box.Value);
+                    boxRectArr.Add(box.Value);
                 }
             }
             // The native range info is released after every box has been read out, and before
@@ -820,7 +819,7 @@ namespace Fennovan.JalsaVel.DocumentDescription
                 var box = NativeCommandExecutor.Instance.GetBox(rangeInfo, i);
                 if (box != null)
                 {
-                    boxRectArr.Add((Rect)box.Value);
+                    boxRectArr.Add(box.Value);
                 }
             }
             NativeCommandExecutor.Instance.ReleaseRangeInfo(rangeInfo);
