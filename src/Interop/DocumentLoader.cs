@@ -336,10 +336,10 @@ namespace Fennovan.JalsaVel.Interop
             // Get all the errors from the API's list
             for (int i = 0; i < numErrors; ++i)
             {
-                int errorNumber = NativeCommandExecutor.Instance.GetErrorAtSize(document, i);
+                int errorSize = NativeCommandExecutor.Instance.GetErrorAtSize(document, i);
                 // Two extra characters of headroom beyond the size the native side reports; the
                 // capacity is passed as the buffer length.
-                var errorSB = new System.Text.StringBuilder(errorNumber + 2);
+                var errorSB = new System.Text.StringBuilder(errorSize + 2);
                 NativeCommandExecutor.Instance.GetErrorAt(document, i, errorSB, errorSB.Capacity);
                 string errorMsg = errorSB.ToString();
                 if (!string.IsNullOrEmpty(errorMsg))
