@@ -105,8 +105,16 @@ namespace Fennovan.JalsaVel.Tests
                         m_firstBody.TrySetResult(body.ToArray());
                         context.Response.StatusCode = status;
                         context.Response.ContentLength64 = answerLength;
-                        context.Response.OutputStream.Write(new byte[answerLength], 0, answerLength);
-                        context.Response.Close();
+                        try
+                        {
+                            context.Response.OutputStream.Write(new byte[answerLength], 0, answerLength);
+                            context.Response.Close();
+                        }
+                        catch (IOException)
+                        {
+                            // A client that closes its answer before reading it all resets the
+                            // connection; the next request is still served.
+                        }
                     }
                 });
             }
